@@ -83,7 +83,17 @@ public sealed class FlutterwaveStandIn : HttpMessageHandler
         var query = HttpUtility.ParseQueryString(uri.Query);
         try
         {
-            return Route(method.Method, path, query, body);
+            return (method.Method, path) switch
+            {
+                ("POST", ["v3", "payments"]) => CreateCheckout(body),
+                ("GET", ["v3", "transactions", "verify_by_reference"]) =>
+                    Found(_transactions.LastOrDefault(t => t.TxRef == query["tx_ref"]), HttpStatusCode.BadRequest),
+                ("GET", ["v3", "transactions", var id, "verify"]) =>
+                    Found(_transactions.FirstOrDefault(t => t.Id.ToString() == id), HttpStatusCode.NotFound),
+                ("GET", ["v3", "refunds"]) => ListRefunds(query["id"]),
+                ("POST", ["v3", "transactions", var id, "refund"]) => CreateRefund(id, body),
+                _ => (HttpStatusCode.NotFound, "No such endpoint", null, null),
+            };
         }
         catch (Exception error) when (error is InvalidOperationException or FormatException)
         {
@@ -91,20 +101,6 @@ public sealed class FlutterwaveStandIn : HttpMessageHandler
             return Refused("The body is not readable");
         }
     }
-
-    private (HttpStatusCode, string, object?, object?) Route(
-        string method, string[] path, System.Collections.Specialized.NameValueCollection query, string? body) =>
-        (method, path) switch
-        {
-            ("POST", ["v3", "payments"]) => CreateCheckout(body),
-            ("GET", ["v3", "transactions", "verify_by_reference"]) =>
-                Found(_transactions.LastOrDefault(t => t.TxRef == query["tx_ref"]), HttpStatusCode.BadRequest),
-            ("GET", ["v3", "transactions", var id, "verify"]) =>
-                Found(_transactions.FirstOrDefault(t => t.Id.ToString() == id), HttpStatusCode.NotFound),
-            ("GET", ["v3", "refunds"]) => ListRefunds(query["id"]),
-            ("POST", ["v3", "transactions", var id, "refund"]) => CreateRefund(id, body),
-            _ => (HttpStatusCode.NotFound, "No such endpoint", null, null),
-        };
 
     private (HttpStatusCode, string, object?, object?) CreateCheckout(string? body)
     {
