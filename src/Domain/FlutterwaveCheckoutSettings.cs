@@ -1,8 +1,8 @@
 namespace Renrelia.Hostpanel.Plugins.Flutterwave.Domain;
 
-// What the panel renders on the Flutterwave card. Nothing here is sent to Flutterwave, so nothing
-// needed shaping for it.
+// What the hosted checkout shows, sent to Flutterwave with each payment; a setting left blank is
+// null, and is then left out of the request.
 internal sealed record FlutterwaveCheckoutSettings(
-    string PaymentOptions,
-    string Title,
-    string LogoUrl);
+    string? PaymentOptions,
+    string? Title,
+    string? LogoUrl);
