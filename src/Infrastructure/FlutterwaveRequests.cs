@@ -48,7 +48,7 @@ internal static class FlutterwaveRequests
                 customerEmail,
                 TrimmedOrNull(instruction.PayerName),
                 TrimmedOrNull(instruction.PayerPhone)),
-            new FlutterwaveConfigurationsWire(15),
+            new FlutterwaveConfigurationsWire(FlutterwaveSessions.LifetimeMinutes),
             checkout.PaymentOptions,
             customizations,
             new FlutterwavePaymentMetaWire(instruction.OrderNumber));
