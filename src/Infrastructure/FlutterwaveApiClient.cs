@@ -9,6 +9,7 @@ using Renrelia.Hostpanel.Plugins.Flutterwave.Infrastructure.Dtos;
 using Renrelia.Hostpanel.Plugins.Flutterwave.Infrastructure.Exceptions;
 using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Http;
+using Hostpanel.Sdk.Plugins.Payment;
 using Microsoft.Extensions.Logging;
 
 namespace Renrelia.Hostpanel.Plugins.Flutterwave.Infrastructure;
@@ -48,7 +49,7 @@ internal sealed class FlutterwaveApiClient : IFlutterwaveApi
 
     /// <inheritdoc />
     public async Task<string> CreatePaymentAsync(
-        global::Hostpanel.Sdk.Plugins.Payment.PaymentInstruction instruction,
+        PaymentInstruction instruction,
         string reference,
         FlutterwaveCurrency currency,
         string customerEmail,
@@ -57,8 +58,7 @@ internal sealed class FlutterwaveApiClient : IFlutterwaveApi
     {
         var body = FlutterwaveRequests.CreatePayment(instruction, reference, currency, customerEmail, checkout);
         var text = await SendAsync(HttpMethod.Post, FlutterwaveEndpoints.Payments, "create payment", body, ct);
-        var data = Read<FlutterwaveCheckoutWire>(text, "create payment");
-        return data.Link;
+        return Read<FlutterwaveCheckoutWire>(text, "create payment").Link;
     }
 
     /// <inheritdoc />
@@ -230,7 +230,7 @@ internal sealed class FlutterwaveApiClient : IFlutterwaveApi
         }
 
         // Every status from 500 up maps to ServerError, whatever the operation.
-        if ((int)status >= (int)HttpStatusCode.InternalServerError)
+        if (status >= HttpStatusCode.InternalServerError)
         {
             return FlutterwaveFailureKind.ServerError;
         }
