@@ -180,7 +180,7 @@ public sealed class FlutterwavePaymentGateway : PaymentGatewayBase,
         // These are the same checks as RefundAsync, so both refund paths reject the same input.
         ArgumentOutOfRangeException.ThrowIfNegative(instruction.AlreadyRefundedMinor);
 
-        var (goal, status) = await RefundCoreAsync(
+        var (refundReference, status) = await RefundCoreAsync(
             instruction.GatewayOrderId,
             instruction.AmountMinor,
             instruction.Currency,
@@ -189,7 +189,7 @@ public sealed class FlutterwavePaymentGateway : PaymentGatewayBase,
             instruction.AlreadyRefundedMinor,
             ct);
 
-        return ResultOf(goal, status);
+        return ResultOf(refundReference, status);
     }
 
     /// <inheritdoc />
@@ -249,13 +249,13 @@ public sealed class FlutterwavePaymentGateway : PaymentGatewayBase,
     {
         // The status is dropped here. Callers of RefundAsync get only the refund id, whether the
         // refund is new or earlier.
-        var (goal, _) = await RefundCoreAsync(gatewayOrderId, amountMinor, currencyNumeric,
+        var (refundReference, _) = await RefundCoreAsync(gatewayOrderId, amountMinor, currencyNumeric,
             recordedTransactionId, refundId, alreadyRefundedMinor, ct);
 
-        return goal;
+        return refundReference;
     }
 
-    private async Task<(string Goal, FlutterwaveRefundStatus Status)>
+    private async Task<(string RefundReference, FlutterwaveRefundStatus Status)>
         RefundCoreAsync(
             string gatewayOrderId,
             long amountMinor,

@@ -79,12 +79,12 @@ internal static class FlutterwaveRefundLedger
         {
             // A refund with no transaction cannot be ruled out as this one's, so the whole reading
             // fails.
-            if (refund.TransactionId is not { } otherTransaction)
+            if (refund.TransactionId is not { } refundTransactionId)
                 throw Unreadable();
 
             // Refunds of other transactions and failed refunds are skipped before any further
             // check, so their gaps never fail the reading.
-            if (otherTransaction != transactionId || refund.Status is FlutterwaveRefundStatus.Failed)
+            if (refundTransactionId != transactionId || refund.Status is FlutterwaveRefundStatus.Failed)
                 continue;
 
             // An Unknown status, a missing id or an amount that does not convert throws rather
