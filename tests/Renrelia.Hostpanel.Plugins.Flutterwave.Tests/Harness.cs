@@ -16,6 +16,7 @@ namespace Renrelia.Hostpanel.Plugins.Flutterwave.Tests;
 internal sealed class Harness
 {
     public const string Hash = "hash-1";
+    public const string SecretKey = "FLWSECK_TEST-key-1";
     public static readonly DateTimeOffset Start = new(2026, 12, 15, 10, 0, 0, TimeSpan.Zero);
 
     private int _orders;
@@ -25,7 +26,7 @@ internal sealed class Harness
         var settings = new Dictionary<string, string?>
         {
             ["mode"] = "test",
-            ["secret_key"] = "FLWSECK_TEST-key-1",
+            ["secret_key"] = SecretKey,
             ["currency"] = "NGN",
             ["additional_currencies"] = "GHS, UGX",
             ["webhook_secret_hash"] = Hash,
@@ -46,7 +47,7 @@ internal sealed class Harness
 
     public FakeTimeProvider Clock { get; } = new(Start);
 
-    public FlutterwaveStandIn StandIn { get; } = new("FLWSECK_TEST-key-1");
+    public FlutterwaveStandIn StandIn { get; } = new(SecretKey);
 
     public FlutterwavePaymentGateway Gateway { get; }
 

@@ -66,7 +66,7 @@ public sealed class InfrastructureTests
         var body = FlutterwaveRequests.CreatePayment(
             new PaymentInstruction("INV-1", 150000, null, "https://shop.example/back", " ", "payer@example.com", null, " "),
             "hp-INV-1-20261215100000", new FlutterwaveCurrency("NGN", "566"), "payer@example.com",
-            new FlutterwaveCheckoutSettings(null!, null!, null!));
+            new FlutterwaveCheckoutSettings(null, null, null));
 
         Assert.Equal(
             """{"tx_ref":"hp-INV-1-20261215100000","amount":1500.00,"currency":"NGN","redirect_url":"https://shop.example/back","customer":{"email":"payer@example.com","name":null,"phonenumber":null},"configurations":{"session_duration":15},"meta":{"order_number":"INV-1"}}""",
@@ -91,7 +91,7 @@ public sealed class InfrastructureTests
     }
 
     private static FlutterwaveApiClient Client(HttpStatusCode status, string body = "{}", string? answeredFrom = null) =>
-        new(new HttpClient(new Answering(status, body, answeredFrom)), new FlutterwaveClientOptions("FLWSECK_TEST-key-1"),
+        new(new HttpClient(new Answering(status, body, answeredFrom)), new FlutterwaveClientOptions(Harness.SecretKey),
             NullLogger.Instance, new PluginHttp(TimeProvider.System));
 
     /// <summary>Answers every request with one status and body, as from the requested host or the one given.</summary>
